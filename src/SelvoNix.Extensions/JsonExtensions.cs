@@ -100,12 +100,12 @@ namespace SelvoNix.Extensions.Json
 
             if (typeof(T) == typeof(int))
             {
-                if (element.TryGetInt32(out var i))
+                if (element.ValueKind == JsonValueKind.Number && element.TryGetInt32(out var i))
                     return (T)(object)i;
             }
             else if (typeof(T) == typeof(long))
             {
-                if (element.TryGetInt64(out var l))
+                if (element.ValueKind == JsonValueKind.Number && element.TryGetInt64(out var l))
                     return (T)(object)l;
             }
             else if (typeof(T) == typeof(bool) || typeof(T) == typeof(bool?))

@@ -55,6 +55,15 @@ namespace SelvoNix.Extensions.Tests
             Assert.Equal(3000000000L, Doc.GetValue<long>("big"));
         }
 
+        [Theory]
+        [InlineData("none")]
+        [InlineData("a.b")]
+        public void NonNumberGivesDefaultNumber(string path)
+        {
+            Assert.Equal(0, Doc.GetValue<int>(path));
+            Assert.Equal(0L, Doc.GetValue<long>(path));
+        }
+
         [Fact]
         public void ReadsBooleans()
         {
