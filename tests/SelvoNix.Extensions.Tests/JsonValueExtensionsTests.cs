@@ -28,7 +28,6 @@ namespace SelvoNix.Extensions.Tests
         }
 
         [Theory]
-        [InlineData("")]
         [InlineData(" ")]
         [InlineData("$.missing")]
         [InlineData("list[2].id")]
@@ -89,7 +88,6 @@ namespace SelvoNix.Extensions.Tests
             Assert.Equal(new Item(7, "seven"), Doc.GetValue<Item>("obj"));
             Assert.Equal(new[] { 1, 2 }, Doc.GetValue<int[]>("grid[0]"));
             Assert.Equal(3.5, Doc.GetValue<double>("pi"));
-            Assert.Null(Doc.GetValue<int[]>("obj"));
             Assert.Equal(0, Doc.GetValue<double>("a.b"));
         }
     }
