@@ -53,10 +53,13 @@ namespace SelvoNix.Extensions.Json
                 {
                     if (current.ValueKind != JsonValueKind.Array) return false;
 
+                    var rest = (string[])segments.Clone();
+                    rest[segIndex] = segment[(endBracket + 1)..];
+                    var next = endBracket + 1 < segment.Length && segment[endBracket + 1] == '[' ? segIndex : segIndex + 1;
                     var count = current.GetArrayLength();
                     for (var i = 0; i < count; i++)
                     {
-                        if (TrySelectElementInternal(current[i], segments, segIndex + 1, out result))
+                        if (TrySelectElementInternal(current[i], rest, next, out result))
                             return true;
                     }
                     return false;

@@ -25,6 +25,7 @@ namespace SelvoNix.Extensions.Tests
             Assert.Equal(3, Doc.GetValue<int>("grid[1][0]"));
             Assert.Equal(2, JsonDocument.Parse("[1,2]").GetValue<int>("$[1]"));
             Assert.Equal("two", Doc.GetValue<string>("list[*].name"));
+            Assert.Equal(2, Doc.GetValue<int>("grid[*][1]"));
         }
 
         [Theory]
