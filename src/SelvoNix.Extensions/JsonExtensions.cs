@@ -98,7 +98,7 @@ namespace SelvoNix.Extensions.Json
             {
                 return element.ValueKind == JsonValueKind.String
                     ? (T)(object)element.GetString()!
-                    : (T)(object)element.GetRawText()!;
+                    : (T)(object)element.GetRawText();
             }
 
             if (typeof(T) == typeof(int))
