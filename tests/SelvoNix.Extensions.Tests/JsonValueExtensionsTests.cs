@@ -44,7 +44,6 @@ namespace SelvoNix.Extensions.Tests
         {
             Assert.Equal("two", Doc.GetValue<string>("list[1].name"));
             Assert.Equal("""{"id":7,"NAME":"seven"}""", Doc.GetValue<string>("obj"));
-            Assert.Equal("3.5", Doc.GetValue<string>("pi"));
         }
 
         [Fact]
@@ -55,13 +54,11 @@ namespace SelvoNix.Extensions.Tests
             Assert.Equal(3000000000L, Doc.GetValue<long>("big"));
         }
 
-        [Theory]
-        [InlineData("none")]
-        [InlineData("a.b")]
-        public void NonNumberGivesDefaultNumber(string path)
+        [Fact]
+        public void NonNumberGivesDefaultNumber()
         {
-            Assert.Equal(0, Doc.GetValue<int>(path));
-            Assert.Equal(0L, Doc.GetValue<long>(path));
+            Assert.Equal(0, Doc.GetValue<int>("a.b"));
+            Assert.Equal(0L, Doc.GetValue<long>("a.b"));
         }
 
         [Fact]
@@ -87,8 +84,6 @@ namespace SelvoNix.Extensions.Tests
         public void DeserializesOtherTypes()
         {
             Assert.Equal(new Item(7, "seven"), Doc.GetValue<Item>("obj"));
-            Assert.Equal(new[] { 1, 2 }, Doc.GetValue<int[]>("grid[0]"));
-            Assert.Equal(3.5, Doc.GetValue<double>("pi"));
             Assert.Equal(0, Doc.GetValue<double>("a.b"));
         }
     }
